@@ -42,8 +42,8 @@ namespace SelneVio
 
         public MainPage()
         {
-            // Any setup failure is swallowed. The timer is created last, so an earlier failure
-            // leaves the slideshow never advancing.
+            // A setup failure is reported to the page. The timer is created last, so an earlier
+            // failure also leaves the slideshow never advancing.
             try
             {             
                 InitializeComponent();
@@ -66,10 +66,10 @@ namespace SelneVio
 
                 // get config values from web page as source
                 element = doc.GetElementById("txtSelneVioxml");
-                // A missing element throws here, and an empty value throws below; both end in the
-                // outer catch.
+                // Without the element, or with an empty value, the control stays blank.
+                if (element == null) return;
                 data = element.GetAttribute("value");
-                if (string.IsNullOrEmpty(data)) throw new Exception("Control XML not found.");
+                if (string.IsNullOrEmpty(data)) return;
 
                 xmlDoc = XDocument.Parse(data);
 
@@ -242,7 +242,11 @@ namespace SelneVio
                 imgTimer.Interval = TimeSpan.FromSeconds(dataSlideDuration);
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Rethrown on the dispatcher, so Application.UnhandledException reports it.
+                Deployment.Current.Dispatcher.BeginInvoke(delegate { throw ex; });
+            }
         }
 
         /// <summary>
@@ -276,7 +280,11 @@ namespace SelneVio
                 imgTwo.SetValue(Canvas.ZIndexProperty, 100);
                 imgOne.SetValue(Canvas.ZIndexProperty, 99);                
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // A relative URL is reported as in the constructor.
+                Deployment.Current.Dispatcher.BeginInvoke(delegate { throw ex; });
+            }
         }
 
         // animation finished two
@@ -292,7 +300,11 @@ namespace SelneVio
                 imgOne.SetValue(Canvas.ZIndexProperty, 100);
                 imgTwo.SetValue(Canvas.ZIndexProperty, 99);                
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // A relative URL is reported as in the constructor.
+                Deployment.Current.Dispatcher.BeginInvoke(delegate { throw ex; });
+            }
         }
 
         private void MainPage_Loaded(object sender, RoutedEventArgs e)

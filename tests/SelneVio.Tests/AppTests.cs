@@ -123,7 +123,7 @@ namespace SelneVio.Tests
         }
 
         [Fact]
-        public void MissingSettingsLeaveTheControlBlank()
+        public void MissingSettingsLeaveTheControlBlankAndBadOnesAreReported()
         {
             foreach (string xml in new[] { null, "" })
             {
@@ -132,6 +132,16 @@ namespace SelneVio.Tests
                 Assert.Null(((Image)page.FindName("imgOne")).Source);
             }
             Assert.Equal("", swError.ToString());
+
+            // No slide duration, then a relative URL that the first drop's end loads.
+            Start(Settings(sPlain, Images("a.png")));
+            Deployment.Current.Dispatcher.Run(TimeSpan.FromSeconds(0.2));
+            Start(Settings(sPlain + "<slideduration>5</slideduration>", Images("a.png") + "|b.png"));
+            Deployment.Current.Dispatcher.Run(TimeSpan.FromSeconds(1.5));
+            string[] scripts = swError.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, scripts.Length);
+            Assert.Contains("Object reference not set", scripts[0]);
+            Assert.Contains("Invalid URI", scripts[1]);
         }
 
         [Fact]
