@@ -81,12 +81,12 @@ namespace SelneVio
                                {
                                    Width = Convert.ToInt32(ControlInfo.Element("width").Value),
                                    Height = Convert.ToInt32(ControlInfo.Element("height").Value),
-                                   BackgroundColor = Convert.ToString(ControlInfo.Element("backgroundcolor").Value),
-                                   BorderColor = Convert.ToString(ControlInfo.Element("bordercolor").Value),
+                                   BackgroundColor = ControlInfo.Element("backgroundcolor").Value,
+                                   BorderColor = ControlInfo.Element("bordercolor").Value,
                                    BorderWidth = Convert.ToInt32(ControlInfo.Element("borderwidth").Value),
-                                   SizeMode = Convert.ToString(ControlInfo.Element("sizemode").Value),
+                                   SizeMode = ControlInfo.Element("sizemode").Value,
                                    SlideDuration = Convert.ToInt32(ControlInfo.Element("slideduration").Value),
-                                   ImageURLs = Convert.ToString(ControlInfo.Element("imageurls").Value),
+                                   ImageURLs = ControlInfo.Element("imageurls").Value,
                                };
                 List<ControlInfo> configs = xconfigs.ToList();
 
@@ -113,8 +113,8 @@ namespace SelneVio
                 if (dataBorderWidth > dataHeight * 0.25) dataBorderWidth = System.Convert.ToInt32(dataHeight * 0.25);               
 
                 // update widget dimensions
-                LayoutRoot.Width = System.Convert.ToInt32(dataWidth);
-                LayoutRoot.Height = System.Convert.ToInt32(dataHeight);
+                LayoutRoot.Width = dataWidth;
+                LayoutRoot.Height = dataHeight;
 
                 // update inside boarder dimensions
                 gridMain.Width = dataWidth - (dataBorderWidth * 2);
@@ -130,14 +130,14 @@ namespace SelneVio
                     byte g = System.Convert.ToByte(int.Parse(configs[0].BackgroundColor.Substring(5, 2), System.Globalization.NumberStyles.HexNumber));
                     byte b = System.Convert.ToByte(int.Parse(configs[0].BackgroundColor.Substring(7, 2), System.Globalization.NumberStyles.HexNumber));
 
-                    Color color = Color.FromArgb((byte)a, (byte)r, (byte)g, (byte)b);
+                    Color color = Color.FromArgb(a, r, g, b);
                     SolidColorBrush backgroundColor = new SolidColorBrush(color);
 
                     gridMain.Background = backgroundColor;
                 }
                 catch
                 {
-                    var defaultBackground = new SolidColorBrush(Color.FromArgb((byte)255, (byte)0, (byte)0, (byte)0));
+                    var defaultBackground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
                     gridMain.Background = defaultBackground;
                 }                
 
@@ -162,14 +162,14 @@ namespace SelneVio
                     byte g = System.Convert.ToByte(int.Parse(configs[0].BorderColor.Substring(5, 2), System.Globalization.NumberStyles.HexNumber));
                     byte b = System.Convert.ToByte(int.Parse(configs[0].BorderColor.Substring(7, 2), System.Globalization.NumberStyles.HexNumber));
 
-                    Color color = Color.FromArgb((byte)a, (byte)r, (byte)g, (byte)b);
+                    Color color = Color.FromArgb(a, r, g, b);
                     SolidColorBrush boarderColor = new SolidColorBrush(color);
 
                     LayoutRoot.Background = boarderColor;
                 }
                 catch
                 {
-                    var defaultBackground = new SolidColorBrush(Color.FromArgb((byte)255, (byte)50, (byte)50, (byte)50));
+                    var defaultBackground = new SolidColorBrush(Color.FromArgb(255, 50, 50, 50));
                     LayoutRoot.Background = defaultBackground;
                 }
 
