@@ -131,14 +131,11 @@ namespace SelneVio
                     byte b = System.Convert.ToByte(int.Parse(configs[0].BackgroundColor.Substring(7, 2), System.Globalization.NumberStyles.HexNumber));
 
                     Color color = Color.FromArgb(a, r, g, b);
-                    SolidColorBrush backgroundColor = new SolidColorBrush(color);
-
-                    gridMain.Background = backgroundColor;
+                    gridMain.Background = new SolidColorBrush(color);
                 }
                 catch
                 {
-                    var defaultBackground = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
-                    gridMain.Background = defaultBackground;
+                    gridMain.Background = new SolidColorBrush(Color.FromArgb(255, 0, 0, 0));
                 }                
 
                 // update image dimensions
@@ -163,14 +160,11 @@ namespace SelneVio
                     byte b = System.Convert.ToByte(int.Parse(configs[0].BorderColor.Substring(7, 2), System.Globalization.NumberStyles.HexNumber));
 
                     Color color = Color.FromArgb(a, r, g, b);
-                    SolidColorBrush boarderColor = new SolidColorBrush(color);
-
-                    LayoutRoot.Background = boarderColor;
+                    LayoutRoot.Background = new SolidColorBrush(color);
                 }
                 catch
                 {
-                    var defaultBackground = new SolidColorBrush(Color.FromArgb(255, 50, 50, 50));
-                    LayoutRoot.Background = defaultBackground;
+                    LayoutRoot.Background = new SolidColorBrush(Color.FromArgb(255, 50, 50, 50));
                 }
 
                 // update image mode
@@ -216,14 +210,9 @@ namespace SelneVio
                 }
 
                 // update rect geometry
-                int iXPos = 0;
-                int iYPos = 0;
-                int iWidth = System.Convert.ToInt32(imgOne.Width);
-                int iHeight = System.Convert.ToInt32(imgOne.Height);
-
                 // Clips to the inner area so images parked above the frame are not drawn over the
                 // border.
-                rgGrid.Rect = new Rect(iXPos, iYPos, iWidth, iHeight);
+                rgGrid.Rect = new Rect(0, 0, imgOne.Width, imgOne.Height);
 
                 // update slide duration
                 if (configs[0].SlideDuration < 5) dataSlideDuration = 5;
