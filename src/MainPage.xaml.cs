@@ -76,17 +76,17 @@ namespace SelneVio
                 // Every child element must be present (.Value on a missing one throws), and
                 // numeric fields must parse. Only the first ControlInfo is used; none makes
                 // configs[0] throw.
-                var xconfigs = from ControlInfo in xmlDoc.Descendants("ControlInfo")
+                var xconfigs = from xconfig in xmlDoc.Descendants("ControlInfo")
                                select new ControlInfo
                                {
-                                   Width = Convert.ToInt32(ControlInfo.Element("width").Value),
-                                   Height = Convert.ToInt32(ControlInfo.Element("height").Value),
-                                   BackgroundColor = ControlInfo.Element("backgroundcolor").Value,
-                                   BorderColor = ControlInfo.Element("bordercolor").Value,
-                                   BorderWidth = Convert.ToInt32(ControlInfo.Element("borderwidth").Value),
-                                   SizeMode = ControlInfo.Element("sizemode").Value,
-                                   SlideDuration = Convert.ToInt32(ControlInfo.Element("slideduration").Value),
-                                   ImageURLs = ControlInfo.Element("imageurls").Value,
+                                   Width = Convert.ToInt32(xconfig.Element("width").Value),
+                                   Height = Convert.ToInt32(xconfig.Element("height").Value),
+                                   BackgroundColor = xconfig.Element("backgroundcolor").Value,
+                                   BorderColor = xconfig.Element("bordercolor").Value,
+                                   BorderWidth = Convert.ToInt32(xconfig.Element("borderwidth").Value),
+                                   SizeMode = xconfig.Element("sizemode").Value,
+                                   SlideDuration = Convert.ToInt32(xconfig.Element("slideduration").Value),
+                                   ImageURLs = xconfig.Element("imageurls").Value,
                                };
                 List<ControlInfo> configs = xconfigs.ToList();
 
@@ -116,11 +116,11 @@ namespace SelneVio
                 LayoutRoot.Width = dataWidth;
                 LayoutRoot.Height = dataHeight;
 
-                // update inside boarder dimensions
+                // update inside border dimensions
                 gridMain.Width = dataWidth - (dataBorderWidth * 2);
                 gridMain.Height = dataHeight - (dataBorderWidth * 2);               
 
-                // update inside boarder color
+                // update inside border color
                 try
                 {
                     // Expects "#AARRGGBB". A shorter or non-hex value throws and falls back to
@@ -150,7 +150,7 @@ namespace SelneVio
                 imgTwo.Height = gridMain.Height;
                 imgTwo.MinHeight = gridMain.Height;
 
-                // update outside boarder color
+                // update outside border color
                 try
                 {
                     // Same "#AARRGGBB" format; a bad value falls back to opaque grey (50,50,50).
